@@ -1,0 +1,2 @@
+namespace CaptainsDeckhand.ViewModels;
+public sealed record NavigationItem(string Icon,string Label);

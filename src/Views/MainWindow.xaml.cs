@@ -1,0 +1,12 @@
+using System.Runtime.CompilerServices;
+using System.Windows;
+
+namespace CaptainsDeckhand.Views;
+
+public partial class MainWindow : Window
+{
+    public MainWindow()
+    {
+        InitializeComponent();
+    }
+}
