@@ -1,11 +1,11 @@
 using System.Diagnostics;
+using System.Net.Http;
 using System.Net.Http.Json;
 using CaptainsDeckhand.Models;
 
 namespace CaptainsDeckhand.Services;
 public sealed class PairingService
 {
-    private static readonly Uri StartUri=new("https://harbor.example/wp-json/harbor/v4/deckhand/pair/start");
     private readonly HttpClient _http=new(){Timeout=TimeSpan.FromSeconds(20)};
     private readonly SettingsService _settings;
     public PairingService(SettingsService settings){_settings=settings;}
@@ -14,7 +14,7 @@ public sealed class PairingService
     {
         status("Requesting safe passage from Captain's Crew…");
 
-        var response=await _http.PostAsJsonAsync(StartUri,new{},ct);
+        var response=await _http.PostAsJsonAsync(_settings.HarborApi+"pair/start",new{},ct);
 
         var result=await response.Content.ReadFromJsonAsync<PairStart>(ct);
         var pair=result ?? throw new InvalidOperationException("Captain's Crew did not return a pairing code.");
@@ -27,7 +27,7 @@ public sealed class PairingService
         {
             ct.ThrowIfCancellationRequested();
             await Task.Delay(TimeSpan.FromSeconds(2),ct);
-            var poll="https://harbor.example/wp-json/harbor/v4/deckhand/pair/status/"+Uri.EscapeDataString(pair.DeviceId)+"?device_secret="+Uri.EscapeDataString(pair.DeviceSecret);
+            var poll=_settings.HarborApi+"pair/status/"+Uri.EscapeDataString(pair.DeviceId)+"?device_secret="+Uri.EscapeDataString(pair.DeviceSecret);
             var check=await _http.GetFromJsonAsync<PairStatus>(poll,ct);
             if(check?.Status=="approved")
             {

@@ -10,6 +10,7 @@ public sealed class SettingsService
 {
     private static readonly JsonSerializerOptions Json=new(){WriteIndented=true};
     public string DataFolder=>Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),"IxlaVio","Deckhand");
+    public string HarborApi=>Current.HarborUrl.TrimEnd('/')+"/wp-json/harbor/v4/deckhand/";
     private string SettingsPath=>Path.Combine(DataFolder,"settings.json");
     private string SecretsPath=>Path.Combine(DataFolder,"connection.dat");
     public AppSettings Current{get;private set;}=new();

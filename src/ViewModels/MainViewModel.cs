@@ -1,0 +1,60 @@
+using System.Windows.Threading;
+using CaptainsDeckhand.Services;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+
+namespace CaptainsDeckhand.ViewModels;
+public sealed partial class MainViewModel:ObservableObject
+{
+    private readonly SettingsService _settings;
+    private readonly ThemeService _theme;
+    private readonly PairingService _pairing;
+    private readonly ClipService _clips;
+    private readonly SpeechRecognitionService _speech;
+    private readonly DiagnosticsService _diagnostics;
+    private readonly UpdateService _updates;
+    private readonly SoundService _sounds;
+    private readonly LiveStatusService _liveStatus;
+    private readonly DispatcherTimer _liveTimer=new(){Interval=TimeSpan.FromMinutes(1)};
+
+    public MainViewModel(SettingsService settings,ThemeService theme,PairingService pairing,ClipService clips,SpeechRecognitionService speech,DiagnosticsService diagnostics,UpdateService updates,SoundService sounds,LiveStatusService liveStatus)
+    {
+        _settings=settings;_theme=theme;_pairing=pairing;_clips=clips;_speech=speech;_diagnostics=diagnostics;_updates=updates;_sounds=sounds;_liveStatus=liveStatus;
+        _liveTimer.Tick+=async(_,_)=>{if(_settings.Current.Connected) await CheckLive();};
+    }
+
+    public IReadOnlyList<NavigationItem> Navigation{get;}=[new("\uE714","Deck")];
+    public string ConnectionText=>_settings.Current.Connected?$"Connected to {_settings.Current.HarborName} as {_settings.Current.ResidentName}.":"Not connected.";
+    [ObservableProperty] private string _status="";
+    [ObservableProperty] private string _liveText="";
+    [ObservableProperty] private bool _isLive;
+    [ObservableProperty] private string _clipUrl="";
+
+    public async Task InitializeAsync()
+    {
+        _liveTimer.Start();
+        await CheckLive();
+    }
+
+    private async Task Show(Action<string> target,Func<Task<string>> action)
+    {
+        try{target(await action());}
+        catch(Exception ex){target(ex.Message);}
+        OnPropertyChanged(nameof(ConnectionText));
+    }
+
+    private Task Run(Func<Task<string>> action)=>Show(text=>Status=text,action);
+
+    private Task CheckLive()=>Show(text=>LiveText=text,async()=>{var live=await _liveStatus.CheckAsync();IsLive=live.Live;return live.Live?"Live now.":live.Message;});
+
+    [RelayCommand(IncludeCancelCommand=true)]
+    private Task Connect(CancellationToken ct)=>Run(async()=>{var pair=await _pairing.PairAsync(text=>Status=text,ct);await CheckLive();return $"Connected to {pair.HarborName}.";});
+
+    [RelayCommand]
+    private Task Disconnect()=>Run(async()=>{await _settings.DisconnectAsync();await CheckLive();return "Disconnected.";});
+
+    [RelayCommand]
+    private Task CreateClip()=>Clip("button");
+
+    private Task Clip(string trigger)=>Run(async()=>{var clip=await _clips.CreateClipAsync(trigger);ClipUrl=clip.Url;return "Clip created: "+clip.Url;});
+}
