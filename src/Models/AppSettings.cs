@@ -10,4 +10,6 @@ public sealed class AppSettings
     public string StatusEndpoint{get;set;}="";
     public string PairingSecret{get;set;}="";
     public string HarborUrl{get;set;}="https://harbor.example";
+    public List<string> VoiceTriggers{get;set;}=[];
+    public SoundEntry ClipSound{get;set;}=new();
 }

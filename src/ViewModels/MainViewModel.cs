@@ -1,4 +1,7 @@
+using System.Windows;
 using System.Windows.Threading;
+using Microsoft.Win32;
+using CaptainsDeckhand.Models;
 using CaptainsDeckhand.Services;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
@@ -21,14 +24,19 @@ public sealed partial class MainViewModel:ObservableObject
     {
         _settings=settings;_theme=theme;_pairing=pairing;_clips=clips;_speech=speech;_diagnostics=diagnostics;_updates=updates;_sounds=sounds;_liveStatus=liveStatus;
         _liveTimer.Tick+=async(_,_)=>{if(_settings.Current.Connected) await CheckLive();};
+        _speech.PhraseRecognized+=(_,phrase)=>Application.Current.Dispatcher.InvokeAsync(()=>Clip(phrase));
+        _voiceTriggers=string.Join(Environment.NewLine,settings.Current.VoiceTriggers);
     }
 
-    public IReadOnlyList<NavigationItem> Navigation{get;}=[new("\uE714","Deck")];
+    public IReadOnlyList<NavigationItem> Navigation{get;}=[new("\uE714","Deck"),new("\uE720","Voice")];
     public string ConnectionText=>_settings.Current.Connected?$"Connected to {_settings.Current.HarborName} as {_settings.Current.ResidentName}.":"Not connected.";
     [ObservableProperty] private string _status="";
     [ObservableProperty] private string _liveText="";
     [ObservableProperty] private bool _isLive;
     [ObservableProperty] private string _clipUrl="";
+    [ObservableProperty] private string _voiceTriggers;
+    public string ListeningText=>_speech.IsListening?"Listening for your voice triggers.":"Not listening.";
+    public SoundEntry ClipSound=>_settings.Current.ClipSound;
 
     public async Task InitializeAsync()
     {
@@ -41,6 +49,8 @@ public sealed partial class MainViewModel:ObservableObject
         try{target(await action());}
         catch(Exception ex){target(ex.Message);}
         OnPropertyChanged(nameof(ConnectionText));
+        OnPropertyChanged(nameof(ListeningText));
+        OnPropertyChanged(nameof(ClipSound));
     }
 
     private Task Run(Func<Task<string>> action)=>Show(text=>Status=text,action);
@@ -56,5 +66,33 @@ public sealed partial class MainViewModel:ObservableObject
     [RelayCommand]
     private Task CreateClip()=>Clip("button");
 
-    private Task Clip(string trigger)=>Run(async()=>{var clip=await _clips.CreateClipAsync(trigger);ClipUrl=clip.Url;return "Clip created: "+clip.Url;});
+    private Task Clip(string trigger)=>Run(async()=>{var clip=await _clips.CreateClipAsync(trigger);ClipUrl=clip.Url;if(ClipSound.FilePath.Length>0) _sounds.Play(ClipSound);return "Clip created: "+clip.Url;});
+
+    [RelayCommand]
+    private Task StartListening()=>Run(async()=>
+    {
+        _settings.Current.VoiceTriggers=[..VoiceTriggers.Split('\n',StringSplitOptions.TrimEntries|StringSplitOptions.RemoveEmptyEntries)];
+        await _settings.SaveAsync();
+        await _speech.StartAsync(_settings.Current.VoiceTriggers);
+        return "Listening.";
+    });
+
+    [RelayCommand]
+    private Task StopListening()=>Run(async()=>{_speech.Stop();return "Stopped listening.";});
+
+    [RelayCommand]
+    private Task ChooseSound()=>Run(async()=>
+    {
+        var dialog=new OpenFileDialog{Filter="Sound files|*.wav;*.mp3;*.wma;*.m4a;*.aac|All files|*.*"};
+        if(dialog.ShowDialog()!=true) return "No sound chosen.";
+        ClipSound.FilePath=dialog.FileName;
+        await _settings.SaveAsync();
+        return "Clip sound saved.";
+    });
+
+    [RelayCommand]
+    private Task TestSound()=>Run(async()=>{await _settings.SaveAsync();_sounds.Play(ClipSound);return "Playing the clip sound.";});
+
+    [RelayCommand]
+    private Task StopSound()=>Run(async()=>{_sounds.Stop();return "Sound stopped.";});
 }
