@@ -28,7 +28,7 @@ public sealed partial class MainViewModel:ObservableObject
         _voiceTriggers=string.Join(Environment.NewLine,settings.Current.VoiceTriggers);
     }
 
-    public IReadOnlyList<NavigationItem> Navigation{get;}=[new("\uE714","Deck"),new("\uE720","Voice")];
+    public IReadOnlyList<NavigationItem> Navigation{get;}=[new("\uE714","Deck"),new("\uE720","Voice"),new("\uE790","Theme")];
     public string ConnectionText=>_settings.Current.Connected?$"Connected to {_settings.Current.HarborName} as {_settings.Current.ResidentName}.":"Not connected.";
     [ObservableProperty] private string _status="";
     [ObservableProperty] private string _liveText="";
@@ -37,6 +37,13 @@ public sealed partial class MainViewModel:ObservableObject
     [ObservableProperty] private string _voiceTriggers;
     public string ListeningText=>_speech.IsListening?"Listening for your voice triggers.":"Not listening.";
     public SoundEntry ClipSound=>_settings.Current.ClipSound;
+    public IReadOnlyList<string> Themes=>ThemeService.Presets;
+    public ThemeColors CustomTheme=>_settings.Current.CustomTheme;
+    public string SelectedTheme
+    {
+        get=>_settings.Current.Theme;
+        set=>_=Run(async()=>{_theme.Apply(value);await _settings.SaveAsync();return "Theme: "+value+".";});
+    }
 
     public async Task InitializeAsync()
     {
@@ -51,6 +58,7 @@ public sealed partial class MainViewModel:ObservableObject
         OnPropertyChanged(nameof(ConnectionText));
         OnPropertyChanged(nameof(ListeningText));
         OnPropertyChanged(nameof(ClipSound));
+        OnPropertyChanged(nameof(SelectedTheme));
     }
 
     private Task Run(Func<Task<string>> action)=>Show(text=>Status=text,action);
@@ -95,4 +103,7 @@ public sealed partial class MainViewModel:ObservableObject
 
     [RelayCommand]
     private Task StopSound()=>Run(async()=>{_sounds.Stop();return "Sound stopped.";});
+
+    [RelayCommand]
+    private Task ApplyCustomTheme()=>Run(async()=>{_theme.ApplyCustom(CustomTheme);await _settings.SaveAsync();return "Custom theme applied.";});
 }
