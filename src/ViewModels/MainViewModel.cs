@@ -28,13 +28,15 @@ public sealed partial class MainViewModel:ObservableObject
         _voiceTriggers=string.Join(Environment.NewLine,settings.Current.VoiceTriggers);
     }
 
-    public IReadOnlyList<NavigationItem> Navigation{get;}=[new("\uE714","Deck"),new("\uE720","Voice"),new("\uE790","Theme")];
+    public IReadOnlyList<NavigationItem> Navigation{get;}=[new("\uE714","Deck"),new("\uE720","Voice"),new("\uE790","Theme"),new("\uE9D9","Diagnostics")];
     public string ConnectionText=>_settings.Current.Connected?$"Connected to {_settings.Current.HarborName} as {_settings.Current.ResidentName}.":"Not connected.";
     [ObservableProperty] private string _status="";
     [ObservableProperty] private string _liveText="";
     [ObservableProperty] private bool _isLive;
     [ObservableProperty] private string _clipUrl="";
     [ObservableProperty] private string _voiceTriggers;
+    [ObservableProperty] private IReadOnlyList<string> _diagnosticLines=[];
+    [ObservableProperty] private string _updateText="";
     public string ListeningText=>_speech.IsListening?"Listening for your voice triggers.":"Not listening.";
     public SoundEntry ClipSound=>_settings.Current.ClipSound;
     public IReadOnlyList<string> Themes=>ThemeService.Presets;
@@ -49,6 +51,7 @@ public sealed partial class MainViewModel:ObservableObject
     {
         _liveTimer.Start();
         await CheckLive();
+        await CheckUpdates();
     }
 
     private async Task Show(Action<string> target,Func<Task<string>> action)
@@ -106,4 +109,10 @@ public sealed partial class MainViewModel:ObservableObject
 
     [RelayCommand]
     private Task ApplyCustomTheme()=>Run(async()=>{_theme.ApplyCustom(CustomTheme);await _settings.SaveAsync();return "Custom theme applied.";});
+
+    [RelayCommand]
+    private Task RunDiagnostics()=>Run(async()=>{DiagnosticLines=await _diagnostics.RunAsync();return "Diagnostics finished.";});
+
+    [RelayCommand]
+    private Task CheckUpdates()=>Show(text=>UpdateText=text,()=>_updates.CheckAsync());
 }
