@@ -16,8 +16,7 @@ public sealed class PairingService
 
         var response=await _http.PostAsJsonAsync(_settings.HarborApi+"pair/start",new{},ct);
 
-        var result=await response.Content.ReadFromJsonAsync<PairStart>(ct);
-        var pair=result ?? throw new InvalidOperationException("Captain's Crew did not return a pairing code.");
+        var pair=await response.Content.ReadFromJsonAsync<PairStart>(ct) ?? throw new InvalidOperationException("Captain's Crew did not return a pairing code.");
         if(!pair.Success) throw new InvalidOperationException("Captain's Crew could not begin pairing.");
 
         Process.Start(new ProcessStartInfo(pair.VerificationUrl){UseShellExecute=true});
