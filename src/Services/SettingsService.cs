@@ -39,8 +39,8 @@ public sealed class SettingsService
 
     private async Task SaveSecretsAsync()
     {
-        var bytes=JsonSerializer.Serialize(new[]{Current.ClipEndpoint,Current.StatusEndpoint,Current.PairingSecret});
-        var protectedBytes=ProtectedData.Protect(Encoding.UTF8.GetBytes(bytes),null,DataProtectionScope.CurrentUser);
+        var json=JsonSerializer.Serialize(new[]{Current.ClipEndpoint,Current.StatusEndpoint,Current.PairingSecret});
+        var protectedBytes=ProtectedData.Protect(Encoding.UTF8.GetBytes(json),null,DataProtectionScope.CurrentUser);
         await File.WriteAllBytesAsync(SecretsPath,protectedBytes);
     }
 
@@ -51,10 +51,10 @@ public sealed class SettingsService
         {
             var unprotected=ProtectedData.Unprotect(await File.ReadAllBytesAsync(SecretsPath),null,DataProtectionScope.CurrentUser);
             var values=JsonSerializer.Deserialize<string[]>(unprotected);
-            if(values is [var clip,var pollStatus,var pairingSecret])
+            if(values is [var clip,var status,var pairingSecret])
             {
                 Current.ClipEndpoint=clip;
-                Current.StatusEndpoint=pollStatus;
+                Current.StatusEndpoint=status;
                 Current.PairingSecret=pairingSecret;
             }
             // Two-value payloads: backfill the status URL from the clip endpoint.
